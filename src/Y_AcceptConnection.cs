@@ -1,10 +1,12 @@
 /*
  * Declares the IEC interface of a function block that accepts a connection on a listening socket.
- * It returns a new data socket and the peer's address, and its C# methods are empty.
+ * It returns a new data socket and the peer's address.
  */
 using Eclr;
 using System;
 using System.Iec61131Lib;
+using System.Net;
+using System.Net.Sockets;
 
 namespace com.ixbeza.MotionWorksIEC
 {
@@ -44,6 +46,16 @@ namespace com.ixbeza.MotionWorksIEC
 
         public void __Process()
         {
+            DeviceComm.Cycle(Execute, ref Done, ref Busy, ref Error, ref ErrorID, () =>
+            {
+                Socket listener = DeviceComm.SocketOf(ListenSocket);
+                if (!listener.Poll(0, SelectMode.SelectRead))
+                    return false;
+                Socket client = listener.Accept();
+                DataSocket = DeviceComm.Add(client);
+                RemoteIPAddress = ((IPEndPoint)client.RemoteEndPoint).Address.ToString();
+                return true;
+            });
         }
 
         public override void Change(Object o)

@@ -1,7 +1,7 @@
 /*
  * Declares the IEC interface of a function block that closes a socket or serial handle from any of
- * the create, open or accept blocks. It reports only Done, Busy, Error and ErrorID; its C# methods
- * are empty and Prolog returns true.
+ * the create, open or accept blocks. It reports only Done, Busy, Error and ErrorID, and Prolog
+ * returns true.
  */
 using Eclr;
 using System;
@@ -37,6 +37,11 @@ namespace com.ixbeza.MotionWorksIEC
 
         public void __Process()
         {
+            DeviceComm.Cycle(Execute, ref Done, ref Busy, ref Error, ref ErrorID, () =>
+            {
+                DeviceComm.Close(Handle);
+                return true;
+            });
         }
 
         public override void Change(Object o)

@@ -32,6 +32,8 @@ namespace com.ixbeza.MotionWorksIEC
         [VAR_OUTPUT("UINT")]
         public System.UInt16 ErrorID;
 
+        private System.Threading.Tasks.Task connecting;
+
         ~Y_ConnectSocket()
         {
         }
@@ -43,6 +45,15 @@ namespace com.ixbeza.MotionWorksIEC
 
         public void __Process()
         {
+            DeviceComm.Cycle(Execute, ref Done, ref Busy, ref Error, ref ErrorID, () =>
+            {
+                if (!Busy)
+                    connecting = DeviceComm.SocketOf(Socket).ConnectAsync(DeviceComm.Remote(RemoteIPAddress, RemotePort));
+                if (!connecting.IsCompleted)
+                    return false;
+                connecting.GetAwaiter().GetResult();
+                return true;
+            });
         }
 
         public override void Change(Object o)

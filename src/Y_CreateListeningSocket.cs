@@ -1,7 +1,6 @@
 /*
  * Declares the IEC interface of a function block that opens a listening socket on a local port and
- * address. Its C# members carry no logic, so the fields alone define what PLC code sees, and
- * Prolog always returns true.
+ * address. Prolog always returns true.
  */
 using Eclr;
 using System;
@@ -45,6 +44,13 @@ namespace com.ixbeza.MotionWorksIEC
 
         public void __Process()
         {
+            DeviceComm.Cycle(Execute, ref Done, ref Busy, ref Error, ref ErrorID, () =>
+            {
+                System.Net.Sockets.Socket socket = DeviceComm.Bind(Y_SocketTypes.SOCK_STREAM, LocalPort, LocalIPAddress);
+                socket.Listen();
+                ListenSocket = DeviceComm.Add(socket);
+                return true;
+            });
         }
 
         public override void Change(Object o)

@@ -46,6 +46,11 @@ namespace com.ixbeza.MotionWorksIEC
 
         public void __Process()
         {
+            DeviceComm.Cycle(Execute, ref Done, ref Busy, ref Error, ref ErrorID, () =>
+            {
+                Socket = DeviceComm.Add(DeviceComm.Bind((Y_SocketTypes)SocketType, LocalPort, LocalIPAddress));
+                return true;
+            });
         }
 
         public override void Change(Object o)

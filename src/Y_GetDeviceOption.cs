@@ -44,6 +44,11 @@ namespace com.ixbeza.MotionWorksIEC
 
         public void __Process()
         {
+            DeviceComm.Cycle(Execute, ref Done, ref Busy, ref Error, ref ErrorID, () =>
+            {
+                DeviceComm.WriteValue(Value, DeviceComm.Option(Handle, Option, null));
+                return true;
+            });
         }
 
         public override void Change(Object o)

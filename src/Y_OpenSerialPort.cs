@@ -1,6 +1,6 @@
 /*
  * Declares the IEC interface of a function block that opens a serial port by number and returns a
- * DINT handle. The C# methods are empty and Prolog returns true.
+ * DINT handle. Prolog returns true.
  */
 using Eclr;
 using System;
@@ -42,6 +42,13 @@ namespace com.ixbeza.MotionWorksIEC
 
         public void __Process()
         {
+            DeviceComm.Cycle(Execute, ref Done, ref Busy, ref Error, ref ErrorID, () =>
+            {
+                SerialLine line = new SerialLine { PortName = String.Format(Environment.GetEnvironmentVariable("DEVICECOMM_SERIAL") ?? "/dev/ttyS{0}", Port) };
+                line.Open();
+                Handle = DeviceComm.Add(line);
+                return true;
+            });
         }
 
         public override void Change(Object o)

@@ -1,6 +1,6 @@
 /*
  * Declares the IEC interface of a function block that reads from an open handle into a caller's
- * buffer and reports the byte count. Its C# bodies are empty and Prolog returns true.
+ * buffer and reports the byte count. Prolog returns true.
  */
 using Eclr;
 using System;
@@ -46,6 +46,14 @@ namespace com.ixbeza.MotionWorksIEC
 
         public void __Process()
         {
+            DeviceComm.Cycle(Execute, ref Done, ref Busy, ref Error, ref ErrorID, () =>
+            {
+                byte[] bytes = DeviceComm.Read(Handle, DeviceComm.Room(Buffer, Length));
+                if (bytes == null)
+                    return false;
+                BytesRead = DeviceComm.To(Buffer, bytes, bytes.Length);
+                return true;
+            });
         }
 
         public override void Change(Object o)

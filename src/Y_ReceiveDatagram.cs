@@ -1,10 +1,12 @@
 /*
  * Declares the IEC interface of a function block that receives one datagram from a socket into a
- * caller buffer, reporting its size and sender. The C# bodies hold no logic.
+ * caller buffer, reporting its size and sender.
  */
 using Eclr;
 using System;
 using System.Iec61131Lib;
+using System.Net;
+using System.Net.Sockets;
 
 namespace com.ixbeza.MotionWorksIEC
 {
@@ -56,6 +58,19 @@ namespace com.ixbeza.MotionWorksIEC
 
         public void __Process()
         {
+            DeviceComm.Cycle(Execute, ref Done, ref Busy, ref Error, ref ErrorID, () =>
+            {
+                Socket socket = DeviceComm.SocketOf(Socket);
+                if (!socket.Poll(0, SelectMode.SelectRead))
+                    return false;
+                byte[] bytes = new byte[65536];
+                EndPoint sender = new IPEndPoint(IPAddress.Any, 0);
+                int count = socket.ReceiveFrom(bytes, Peek ? SocketFlags.Peek : SocketFlags.None, ref sender);
+                BytesRead = DeviceComm.To(Buffer, bytes, Math.Min(count, DeviceComm.Room(Buffer, MaxLength)));
+                RemotePort = (UInt16)((IPEndPoint)sender).Port;
+                RemoteIPAddress = ((IPEndPoint)sender).Address.ToString();
+                return true;
+            });
         }
 
         public override void Change(Object o)

@@ -48,6 +48,11 @@ namespace com.ixbeza.MotionWorksIEC
 
         public void __Process()
         {
+            DeviceComm.Cycle(Execute, ref Done, ref Busy, ref Error, ref ErrorID, () =>
+            {
+                DeviceComm.SocketOf(Socket).SendTo(DeviceComm.From(Buffer, Length), DeviceComm.Remote(RemoteIPAddress, RemotePort));
+                return true;
+            });
         }
 
         public override void Change(Object o)

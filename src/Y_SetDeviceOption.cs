@@ -1,6 +1,6 @@
 /*
  * Declares the IEC interface of a function block that sets one option on an open socket or serial
- * handle. The new value comes from an ANY in-out variable, and the C# bodies hold no logic.
+ * handle. The new value comes from an ANY in-out variable.
  */
 using Eclr;
 using System;
@@ -43,6 +43,11 @@ namespace com.ixbeza.MotionWorksIEC
 
         public void __Process()
         {
+            DeviceComm.Cycle(Execute, ref Done, ref Busy, ref Error, ref ErrorID, () =>
+            {
+                DeviceComm.Option(Handle, Option, DeviceComm.ReadValue(Value));
+                return true;
+            });
         }
 
         public override void Change(Object o)

@@ -1,6 +1,6 @@
 /*
  * Declares the IEC interface of a function block that writes bytes from a caller-owned buffer to
- * an open handle and reports how many were written. Its C# members hold no logic.
+ * an open handle and reports how many were written.
  */
 using Eclr;
 using System;
@@ -46,6 +46,11 @@ namespace com.ixbeza.MotionWorksIEC
 
         public void __Process()
         {
+            DeviceComm.Cycle(Execute, ref Done, ref Busy, ref Error, ref ErrorID, () =>
+            {
+                BytesWritten = DeviceComm.Write(Handle, DeviceComm.From(Buffer, Length));
+                return true;
+            });
         }
 
         public override void Change(Object o)
